@@ -1,0 +1,36 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Xaml;
+
+namespace SimHubNordaNor
+{
+    public sealed class NordaNorDataInfo
+    {
+        public NordaNorData Data { get; set; }
+        public string Category { get; set; }
+        public NordaNorKind Kind { get; set; }
+        // the units a group of this Data type takes, empty: available on all
+        public NordaNorUnit[] Units { get; set; }
+
+        public string Name
+        {
+            get { return NordaNorTelemetry.Describe(Data); }
+        }
+
+        public bool ForGroups
+        {
+            // Flag kinds and a Data value of 0 are never offered for groups.
+            get { return Kind != NordaNorKind.Flag && (int)Data != 0; }
+        }
+
+        public bool ForLeds
+        {
+            get
+            {
+                // Only Number, Gear and Flag kinds can drive single LEDs.
+                return Kind == NordaNorKind.Number || Kind == NordaNorKind.Gear || Kind == NordaNorKind.Flag;
+            }
+        }
+    }
+}
