@@ -1,5 +1,5 @@
 using HidSharp;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -383,7 +383,7 @@ namespace SimHubNordaNor
         [JsonIgnore]
         public bool HasBlink
         {
-            get { return BlinkSpeed != NordaNorBlinkSpeed.None; }
+            get { return BlinkSpeed != NordaNorBlinkSpeed.Off; }
         }
 
         public void Normalize()

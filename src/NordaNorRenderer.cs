@@ -235,7 +235,7 @@ namespace SimHubNordaNor
             // Zero, including clamped negatives and NaN, counts as "no time".
             if (seconds == 0)
             {
-                if (group.NoTime == NordaNorNoTime.Off)
+                if (group.NoTime == NordaNorNoTime.Blank)
                 {
                     return;
                 }
@@ -291,7 +291,7 @@ namespace SimHubNordaNor
                 var span = TimeSpan.FromSeconds(limited);
                 text = string.Format(CultureInfo.InvariantCulture, "{0:0}{1:00}{2:000}", (int)span.TotalMinutes, span.Seconds, span.Milliseconds);
             }
-            else if (group.NoTime == NordaNorNoTime.Off)
+            else if (group.NoTime == NordaNorNoTime.Blank)
             {
                 return;
             }
