@@ -322,7 +322,7 @@ namespace SimHubNordaNor
             // Capped at 99.999 s. -1.234 gives " -1234", shown as " -1.234", and -12.5 gives
             // "-12.500".
             var span = TimeSpan.FromSeconds(Math.Min(Math.Abs(seconds.Value), 99.999));
-            var text = string.Format(CultureInfo.InvariantCulture, "{0}{1:0}{2:000}", negative ? "-" : " ", span.Seconds, span.Milliseconds).PadLeft(6);
+            var text = string.Format(CultureInfo.InvariantCulture, "{0}{1:0}{2:000}", negative ? "-" : " ", (int)span.TotalSeconds, span.Milliseconds).PadLeft(6);
             for (var i = 0; i < 6; i++)
             {
                 output.Segments[i] = NordaNorFont.Get(text[i]);
