@@ -183,13 +183,14 @@ namespace SimHubNordaNor
 
             for (int path = 0; path < FrameCommands.Length; path++)
             {
+                bool noHistory = lastSent[path] == null;
                 // Segment and blink commands carry two banks, so the banks are
                 // visited in pairs (0+1, 2+3).
                 for (int firstBank = 0; firstBank < NordaNorProtocol.BankCount; firstBank += 2)
                 {
                     // With no history, the first frame sends every pair. After that, a pair is
                     // sent only when its 32 bytes differ from the last write.
-                    if (lastSent[path] != null &&
+                    if (!noHistory &&
                         SameBanks(lastSent[path], contents[path], firstBank, 2)) continue;
 
                     WriteTwoBanks(FrameCommands[path], contents[path], firstBank, firstBank + 1);
