@@ -19,19 +19,20 @@ static class Program
         var status = new StatusDataBase { MaxRpm = 8000, Rpms = 3000, Gear = "1", CurrentLap = 1, TemperatureUnit = "C" };
         var clock = Stopwatch.StartNew();
         double lastTick = 0, lapStart = 0, nextReport = 0;
+        int gear = 1;
         while (clock.Elapsed.TotalSeconds < runSeconds)
         {
             double now = clock.Elapsed.TotalSeconds, dt = now - lastTick;
             lastTick = now;
-            int gear = int.Parse(status.Gear);
             status.Rpms += 4000 * dt / gear;
             if (status.Rpms > 7600 && gear < 6)
             {
-                status.Gear = (gear + 1).ToString();
+                gear++;
+                status.Gear = gear.ToString();
                 status.Rpms = 5000;
             }
             status.Rpms = Math.Min(status.Rpms, status.MaxRpm);
-            status.SpeedKmh = status.Rpms / status.MaxRpm * 50 * int.Parse(status.Gear);
+            status.SpeedKmh = status.Rpms / status.MaxRpm * 50 * gear;
             status.SpeedMph = status.SpeedKmh / 1.609344;
             status.CarSettings_RPMRedLineReached = status.Rpms > 7500 ? 1 : 0;
             if (now - lapStart >= 20)
