@@ -124,9 +124,9 @@ namespace SimHubNordaNor
             var integerPart = Math.Truncate(value.Value);
             // Truncates rather than rounds: 12.349 with 2 decimals gives 1234. Without leading
             // zeros the minimum length is 1 + Decimals, so 0.05 shows as "005" and the point makes
-            // "0.05".
+            // "0.05". With leading zeros a minus sign takes the first digit: -1.5 gives "-150".
             var scaled = Math.Truncate(value.Value * Math.Pow(10, group.Decimals));
-            var minimumLength = group.ShowLeadingZeros ? digits : 1 + group.Decimals;
+            var minimumLength = group.ShowLeadingZeros ? digits - (scaled < 0 ? 1 : 0) : 1 + group.Decimals;
             var text2 = scaled.ToString(new string('0', minimumLength), CultureInfo.InvariantCulture);
             // With 6 digits, "1234" becomes "  1234" and the point then gives "  12.34". Text that
             // is too long keeps its rightmost digits: 1234567 on 4 digits shows "4567".

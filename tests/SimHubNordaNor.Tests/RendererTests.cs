@@ -89,6 +89,10 @@ public class RendererTests
         Assert.Equal(Text("0005", 4), Shown(frame.Segments, 1, 4));
         Assert.Equal(Text("   7", 4), Shown(frame.Segments, 2, 4));
         Assert.Equal(Text("23", 2), Shown(frame.Segments, 3, 2));
+
+        // Leading zeros leave the sign its digit.
+        NordaNorFrame negative = Render(controller, new StatusDataBase { Rpms = -1.5 });
+        Assert.Equal(Text("-150", 4), Shown(negative.Segments, 1, 4));
     }
 
     [Fact]
