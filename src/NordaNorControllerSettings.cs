@@ -1,4 +1,3 @@
-using GameReaderCommon;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -6,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 namespace SimHubNordaNor
 {

@@ -1,8 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Markup;
-using System.Xaml;
-
 namespace SimHubNordaNor
 {
     public sealed class NordaNorDataInfo

@@ -1,5 +1,3 @@
-using System;
-
 namespace SimHubNordaNor
 {
     static class NordaNorProtocol

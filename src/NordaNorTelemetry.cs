@@ -2,7 +2,6 @@ using GameReaderCommon;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Reflection;
 
 namespace SimHubNordaNor
 {
