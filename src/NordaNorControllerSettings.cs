@@ -17,10 +17,10 @@ namespace SimHubNordaNor
         private bool enabled = true;
         private string serialNumber;
         private string name;
-        private int brightness1 = 4;
-        private int brightness2 = 4;
-        private int brightness3 = 4;
-        private int brightness4 = 4;
+        private int brightness1 = NordaNorProtocol.DefaultBrightness;
+        private int brightness2 = NordaNorProtocol.DefaultBrightness;
+        private int brightness3 = NordaNorProtocol.DefaultBrightness;
+        private int brightness4 = NordaNorProtocol.DefaultBrightness;
         private int connectedUnits;
         private bool isConnected;
         private int firmwareVersion = -1;
@@ -68,7 +68,7 @@ namespace SimHubNordaNor
         /// </summary>
         private static int ClampBrightness(int value)
         {
-            return Math.Max(0, Math.Min(7, value));
+            return Math.Max(0, Math.Min(NordaNorProtocol.MaxBrightness, value));
         }
 
         /// <summary>
@@ -96,9 +96,9 @@ namespace SimHubNordaNor
             // dropped, and missing ones start unassigned.
             var stored = Displays ?? new List<NordaNorDisplay>();
             Displays = new List<NordaNorDisplay>();
-            for (var bank = 0; bank < 4; bank++)
+            for (var bank = 0; bank < NordaNorProtocol.BankCount; bank++)
             {
-                for (var display = 0; display < 16; display++)
+                for (var display = 0; display < NordaNorProtocol.DisplaysPerBank; display++)
                 {
                     var entry = stored.FirstOrDefault(x => x != null && x.Bank == bank && x.Display == display) ?? new NordaNorDisplay { Bank = bank, Display = display };
                     // Lets a display recompute its digit choices when its own group selection
@@ -109,7 +109,7 @@ namespace SimHubNordaNor
             }
 
             // Banks reuse the same display objects, so edits through a bank affect Displays too.
-            Banks = Enumerable.Range(0, 4)
+            Banks = Enumerable.Range(0, NordaNorProtocol.BankCount)
                 .Select(b => new NordaNorBank { Title = "Bank " + (b + 1), Displays = Displays.Where(x => x.Bank == b).ToList() })
                 .ToList();
             // Runs last because it walks Displays.
@@ -262,7 +262,7 @@ namespace SimHubNordaNor
                 }
                 // Only firmware v1 is accepted. The initial -1 means no version has been reported
                 // yet.
-                if (FirmwareVersion != 1)
+                if (FirmwareVersion != NordaNorProtocol.RequiredFirmwareVersion)
                 {
                     return FirmwareVersion >= 0
                         ? "Connected - unsupported firmware v" + FirmwareVersion + " (v1 required)"

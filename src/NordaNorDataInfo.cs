@@ -15,8 +15,8 @@ namespace SimHubNordaNor
 
         public bool ForGroups
         {
-            // Flag kinds and a Data value of 0 are never offered for groups.
-            get { return Kind != NordaNorKind.Flag && (int)Data != 0; }
+            // Flag kinds and None are never offered for groups.
+            get { return Kind != NordaNorKind.Flag && Data != NordaNorData.None; }
         }
 
         public bool ForLeds

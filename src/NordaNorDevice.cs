@@ -26,7 +26,7 @@ namespace SimHubNordaNor
 
         // Last content written per path (frame commands 4..7). The device keeps
         // unwritten banks, so a path is only sent again when it changed.
-        readonly byte[][] lastSent = new byte[4][];
+        readonly byte[][] lastSent = new byte[FrameCommands.Length][];
 
         static readonly byte[] FrameCommands = { NordaNorProtocol.CmdSetSegments,
                                                  NordaNorProtocol.CmdSetBlinkingSlow,
@@ -89,9 +89,9 @@ namespace SimHubNordaNor
             {
                 try
                 {
-                    // empty report: the device answers with the read version command
-                    // and the firmware version
-                    Write(new byte[] { 0x00 });
+                    // the read version command, an all-zero report: the device answers
+                    // with the same command and the firmware version
+                    Write(new[] { NordaNorProtocol.CmdReadVersion });
                     var deadline = DateTime.UtcNow.AddMilliseconds(600);
                     while (DateTime.UtcNow < deadline)
                     {

@@ -13,7 +13,7 @@ namespace SimHubNordaNor
             { ' ', 0x00 },
             { '0', 0x3F }, { '1', 0x06 }, { '2', 0x5B }, { '3', 0x4F }, { '4', 0x66 },
             { '5', 0x6D }, { '6', 0x7D }, { '7', 0x07 }, { '8', 0x7F }, { '9', 0x6F },
-            { '-', 0x40 }, { '.', 0x80 }, { 'r', 0x50 }, { 'n', 0x54 }, { 'L', 0x38 },
+            { '-', 0x40 }, { '.', DecimalPoint }, { 'r', 0x50 }, { 'n', 0x54 }, { 'L', 0x38 },
             { 'A', 0x77 }, { 'P', 0x73 }, { 'S', 0x6D }, { 'H', 0x76 }, { 'b', 0x7C },
             { 'C', 0x39 }, { 'c', 0x58 }, { 'd', 0x5E }, { 'E', 0x79 }, { 'F', 0x71 },
             { 'G', 0x3D }, { 'h', 0x74 }, { 'I', 0x06 }, { 'i', 0x04 }, { 'J', 0x1E },
@@ -46,9 +46,9 @@ namespace SimHubNordaNor
             {
                 // Merges only while the previous digit has no point yet, so in "1.." the second
                 // '.' takes its own display. A leading '.' also takes a display.
-                if ((c == '.' || c == ',') && patterns.Count > 0 && (patterns[patterns.Count - 1] & 0x80) == 0)
+                if ((c == '.' || c == ',') && patterns.Count > 0 && (patterns[patterns.Count - 1] & DecimalPoint) == 0)
                 {
-                    patterns[patterns.Count - 1] |= 0x80;
+                    patterns[patterns.Count - 1] |= DecimalPoint;
                 }
                 else
                 {

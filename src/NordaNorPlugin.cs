@@ -82,7 +82,7 @@ namespace SimHubNordaNor
                 controller = new NordaNorControllerSettings { SerialNumber = "001" };
                 AddController(controller);
             }
-            controller.FirmwareVersion = 1;
+            controller.FirmwareVersion = NordaNorProtocol.RequiredFirmwareVersion;
             controller.ConnectedUnits = 1;
         }
 

@@ -146,8 +146,8 @@ namespace SimHubNordaNor
 
             if (group.ShowDecimalPoint)
             {
-                // 128 lights the point on the digit just left of the decimals.
-                output.Segments[digits - 1 - group.Decimals] |= 128;
+                // The point lights on the digit just left of the decimals.
+                output.Segments[digits - 1 - group.Decimals] |= NordaNorFont.DecimalPoint;
             }
 
             // The blink condition tests the integer part, not the shown value.
@@ -261,10 +261,10 @@ namespace SimHubNordaNor
                 output.Segments[i] = NordaNorFont.Get(value[i]);
             }
             // Separators after the minutes and seconds.
-            output.Segments[1] |= 128;
+            output.Segments[1] |= NordaNorFont.DecimalPoint;
             if (output.Segments.Length > 4)
             {
-                output.Segments[3] |= 128;
+                output.Segments[3] |= NordaNorFont.DecimalPoint;
             }
         }
 
@@ -306,8 +306,8 @@ namespace SimHubNordaNor
             }
             if (useDots)
             {
-                output.Segments[0] |= 128;
-                output.Segments[2] |= 128;
+                output.Segments[0] |= NordaNorFont.DecimalPoint;
+                output.Segments[2] |= NordaNorFont.DecimalPoint;
             }
         }
 
@@ -327,7 +327,7 @@ namespace SimHubNordaNor
             {
                 output.Segments[i] = NordaNorFont.Get(text[i]);
             }
-            output.Segments[2] |= 128;
+            output.Segments[2] |= NordaNorFont.DecimalPoint;
         }
 
         private static void RenderLeds(NordaNorGroup group, StatusDataBase data, NCalcEngineBase engine, GroupOutput output)
@@ -460,7 +460,7 @@ namespace SimHubNordaNor
                 {
                     for (var i = 0; i < mask.Length; i++)
                     {
-                        mask[i] = 0xFF;
+                        mask[i] = NordaNorFont.AllOn;
                     }
                 }
             }

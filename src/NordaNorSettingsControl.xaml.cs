@@ -15,7 +15,7 @@ namespace SimHubNordaNor
         /// A double because Slider.Maximum is a double and x:Static supplies the value unconverted.
         /// With snapping to ticks of 1, this gives 8 levels, 0 to 7.
         /// </summary>
-        public static readonly double MaxBrightness = 7;
+        public static readonly double MaxBrightness = NordaNorProtocol.MaxBrightness;
 
         public static readonly Array CriteriaItems = Enum.GetValues(typeof(NordaNorCriteria));
         public static readonly Array OperatorItems = Enum.GetValues(typeof(NordaNorOperator));
