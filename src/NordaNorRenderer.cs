@@ -127,21 +127,21 @@ namespace SimHubNordaNor
             // "0.05". With leading zeros a minus sign takes the first digit: -1.5 gives "-150".
             var scaled = Math.Truncate(value.Value * Math.Pow(10, group.Decimals));
             var minimumLength = group.ShowLeadingZeros ? digits - (scaled < 0 ? 1 : 0) : 1 + group.Decimals;
-            var text2 = scaled.ToString(new string('0', minimumLength), CultureInfo.InvariantCulture);
+            var formatted = scaled.ToString(new string('0', minimumLength), CultureInfo.InvariantCulture);
             // With 6 digits, "1234" becomes "  1234" and the point then gives "  12.34". Text that
             // is too long keeps its rightmost digits: 1234567 on 4 digits shows "4567".
-            if (text2.Length < digits)
+            if (formatted.Length < digits)
             {
-                text2 = new string(' ', digits - text2.Length) + text2;
+                formatted = new string(' ', digits - formatted.Length) + formatted;
             }
-            else if (text2.Length > digits)
+            else if (formatted.Length > digits)
             {
-                text2 = text2.Substring(text2.Length - digits);
+                formatted = formatted.Substring(formatted.Length - digits);
             }
 
             for (var i = 0; i < digits; i++)
             {
-                output.Segments[i] = NordaNorFont.Get(text2[i]);
+                output.Segments[i] = NordaNorFont.Get(formatted[i]);
             }
 
             if (group.ShowDecimalPoint)

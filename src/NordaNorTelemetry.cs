@@ -115,9 +115,9 @@ namespace SimHubNordaNor
         /// </summary>
         public static string Describe(System.Enum value)
         {
-            var fi = value.GetType().GetField(value.ToString());
-            var d = fi == null ? null : System.Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute)) as DescriptionAttribute;
-            return d?.Description ?? value.ToString();
+            var field = value.GetType().GetField(value.ToString());
+            var description = field == null ? null : System.Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute)) as DescriptionAttribute;
+            return description?.Description ?? value.ToString();
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace SimHubNordaNor
                 case NordaNorData.Gear:
                     // A gear that cannot be parsed gives null rather than 0, so it never reads as
                     // neutral.
-                    int? gear = GearNumber(d.Gear); return gear.HasValue ? gear.Value : (double?)null;
+                    return GearNumber(d.Gear);
                 case NordaNorData.Throttle: return d.Throttle;
                 case NordaNorData.Brake: return d.Brake;
                 case NordaNorData.Clutch: return d.Clutch;
@@ -317,9 +317,9 @@ namespace SimHubNordaNor
         /// </summary>
         private static double Temperature(double value, string sourceUnit, NordaNorUnit target)
         {
-            bool source = !string.IsNullOrEmpty(sourceUnit) && sourceUnit.IndexOf('F') >= 0;
-            if (target == NordaNorUnit.Fahrenheit && !source) return value * 9 / 5 + 32;
-            if (target == NordaNorUnit.Celsius && source) return (value - 32) * 5 / 9;
+            bool sourceIsFahrenheit = !string.IsNullOrEmpty(sourceUnit) && sourceUnit.IndexOf('F') >= 0;
+            if (target == NordaNorUnit.Fahrenheit && !sourceIsFahrenheit) return value * 9 / 5 + 32;
+            if (target == NordaNorUnit.Celsius && sourceIsFahrenheit) return (value - 32) * 5 / 9;
             return value;
         }
 
@@ -329,9 +329,9 @@ namespace SimHubNordaNor
         /// </summary>
         private static double Volume(double value, string sourceUnit, NordaNorUnit target)
         {
-            bool source = !string.IsNullOrEmpty(sourceUnit) && sourceUnit.IndexOf("gal", System.StringComparison.OrdinalIgnoreCase) >= 0;
-            if (target == NordaNorUnit.Gallons && !source) return value / LitresPerGallon;
-            if (target == NordaNorUnit.Litres && source) return value * LitresPerGallon;
+            bool sourceIsGallons = !string.IsNullOrEmpty(sourceUnit) && sourceUnit.IndexOf("gal", System.StringComparison.OrdinalIgnoreCase) >= 0;
+            if (target == NordaNorUnit.Gallons && !sourceIsGallons) return value / LitresPerGallon;
+            if (target == NordaNorUnit.Litres && sourceIsGallons) return value * LitresPerGallon;
             return value;
         }
 
