@@ -2,10 +2,8 @@ using System.ComponentModel;
 
 namespace SimHubNordaNor
 {
-    /// <summary>
-    /// Each member's first entry is 0, so default values are the first listed: Equal, None, Off,
-    /// Never, Blank.
-    /// </summary>
+    // In each enum below the first member is 0, so a default value is the first listed: Number,
+    // Equal, None, Off, Never, None, Blank.
     public enum NordaNorKind
     {
         Number,
